@@ -1,0 +1,112 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class Miner : MonoBehaviour
+{
+    private Animator animator;
+    private MineShaft mineShaft;
+
+    private Vector3 gatheringPoint;
+    private Vector3 exploitedPoint;
+    private Vector3 restingPosition;
+    private Transform myselfTransform;
+    private Transform animatorTransform;
+
+    private float miningTime;
+    private float walkingSpeed;
+
+    private bool isIdle = true;
+
+    private void Awake()
+    {
+        myselfTransform = transform;
+        restingPosition = myselfTransform.position;
+
+        animator = GetComponentInChildren<Animator>();
+        animatorTransform = animator.transform;
+    }
+
+    public void Initialize(MineShaft mineShaft)
+    {
+        this.mineShaft = mineShaft;
+        gatheringPoint = mineShaft.GatheringPoint;
+        exploitedPoint = transform.position + (Vector3.right * (mineShaft.ExploitedPoint.x - mineShaft.GatheringPoint.x));
+    }
+
+    public void StartMining()
+    {
+        isIdle = false;
+        StartCoroutine(Mining());
+    }
+
+    private IEnumerator Mining()
+    {
+        Animate("Walk", mineShaft.Boosts.walkingSpeed);
+
+        while (myselfTransform.position != exploitedPoint)
+        {
+            myselfTransform.position = Vector3.MoveTowards(myselfTransform.position, exploitedPoint, Time.deltaTime * walkingSpeed);
+            yield return null;
+        }
+
+        Animate("Digging", mineShaft.Boosts.miningSpeed);
+        yield return new WaitForSeconds(miningTime);
+        animatorTransform.eulerAngles = animatorTransform.eulerAngles + (Vector3.up * 180);
+        Animate("Collect", mineShaft.Boosts.walkingSpeed);
+
+        while (myselfTransform.position != gatheringPoint)
+        {
+            myselfTransform.position = Vector3.MoveTowards(myselfTransform.position, gatheringPoint, Time.deltaTime * walkingSpeed);
+            yield return null;
+        }
+
+        animatorTransform.eulerAngles = animatorTransform.eulerAngles + (Vector3.up * 180);
+        mineShaft.SetCash(mineShaft.Property.workerCapacity);
+
+        if (mineShaft.Profiles == null)
+        {
+            Animate("Walk", mineShaft.Boosts.walkingSpeed);
+
+            while (myselfTransform.position != restingPosition)
+            {
+                myselfTransform.position = Vector3.MoveTowards(myselfTransform.position, restingPosition, Time.deltaTime * walkingSpeed);
+                yield return null;
+            }
+
+            if (mineShaft.Profiles == null)
+            {
+                isIdle = true;
+                mineShaft.IdleMiner();
+                Animate("Idle", 1);
+            }
+            else
+                StartCoroutine(Mining());
+        }
+        else
+            StartCoroutine(Mining());
+    }
+
+    private void Animate(string clip, float speed)
+    {
+        switch (clip)
+        {
+            case "Walk":
+            case "Collect":
+                walkingSpeed = mineShaft.Property.walkingSpeed * speed;
+                break;
+
+            case "Digging":
+                miningTime = (float)(mineShaft.Property.workerCapacity / (mineShaft.Property.miningSpeed * speed));
+                break;
+        }
+
+        animator.speed = speed;
+        animator.Play(clip);
+    }
+
+    public bool IsIdle
+    {
+        get { return isIdle; }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DisableSelf : MonoBehaviour
+{
+    void Disable() {
+        gameObject.SetActive(false);
+    }
+}
