@@ -1,0 +1,6 @@
+public enum ItemTYPE
+{
+    SuperCash,
+    InstantCash,
+    BoostIncome
+}

@@ -1,0 +1,6 @@
+public enum Experience
+{
+    Junior,
+    Senior,
+    Executive
+}

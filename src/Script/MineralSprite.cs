@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public struct MineralSprite
+{
+    public Mineral mineral;
+    public Sprite sprite;
+}

@@ -1,0 +1,6 @@
+public enum Position
+{
+    MineShaft,
+    Elevator,
+    Warehouse
+}

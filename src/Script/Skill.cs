@@ -1,0 +1,9 @@
+public enum Skill
+{
+    UpgradeCost,
+    MiningSpeed,
+    LoadingSpeed,
+    WalkingSpeed,
+    MovementSpeed,
+    LoadExpansion
+}
