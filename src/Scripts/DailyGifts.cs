@@ -20,6 +20,8 @@ public class DailyGifts : MonoBehaviour
     GameObject[] daysItem;
     [SerializeField]
     Days[] days;
+    [SerializeField]
+    string timeUrl = "http://time.example/index.php?index=get_time";
 
     public int DailyGift { get { return dailyGift; } set { dailyGift = value; } }
     public DateTime LastGift { get { return lastGift; } set { lastGift = value; } }
@@ -29,7 +31,7 @@ public class DailyGifts : MonoBehaviour
     }
 
     IEnumerator Initializing() {
-        WWW www = new WWW("http://time.example/index.php?index=get_time");
+        WWW www = new WWW(timeUrl);
         yield return www;
         if (www.error == null) {
             dailyButton.SetActive(true);

@@ -7,6 +7,12 @@ using System;
 public class Network : MonoBehaviour
 {
 	/// <summary>
+	/// The address that the internet check asks.
+	/// </summary>
+	[SerializeField]
+	private string url = "https://www.google.com";
+
+	/// <summary>
 	/// Checking the internet connection.
 	/// </summary>
     /// <param name="hasConnected">The action parameter to goes here.</param>
@@ -21,7 +27,7 @@ public class Network : MonoBehaviour
 	/// <returns>The frameworks goes here.</returns>
 	private System.Collections.IEnumerator InternetChecking(Action hasConnected)
     {
-		WWW www = new WWW("https://www.google.com");
+		WWW www = new WWW(url);
 		yield return www;
 
 		if (www.error != null)
