@@ -1040,7 +1040,7 @@ public class Controller : MonoBehaviour
 			mine.resetCount		= resetcount + 1;
 			data.mine[index]	= mine;
 
-			EnterMine(index);
+			LoadMine(index);
 		}
 		else
 		{
@@ -1051,6 +1051,12 @@ public class Controller : MonoBehaviour
 
     public void EnterMine(int index)
     {
+		SaveData();
+		LoadMine(index);
+	}
+
+	private void LoadMine(int index)
+	{
 		data.targetMine = index;
 
 		database.SetData(data);
