@@ -115,7 +115,7 @@ public static partial class Player
         var click = Make<Click>("Click", services);
         Make<Notify>("Notify", ui);
         var rating = Make<Rating>("Rating", services);
-        Set(rating, "url", "https://play.google.com/store/apps/details?id=com.idle.mining");
+        Set(rating, "url", "https://store.example/idle-mining");
         Place(rating, "", popup["ratingPopup"]);
         Place(Make<Inventory>("Inventory", services), "", popup["inventoryPopup"]);
 
