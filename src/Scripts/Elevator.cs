@@ -139,7 +139,7 @@ public class Elevator : MonoBehaviour
             --profile.maintainRemaining;
         }
         elevatorBoost.Refresh();
-        if (profile.skill == Skill.MovementSpeed) {
+        if (profile.skill == Skill.UpgradeCost) {
             Controller.instance.CheckUpdateElevator();
         }
         profile.cooldownRemaining = profile.cooldown;
@@ -209,7 +209,7 @@ public class Elevator : MonoBehaviour
             profile.cooldownRemaining = profile.cooldown;
         }
         elevatorBoost.Refresh();
-        if (profile.skill == Skill.MovementSpeed) {
+        if (profile.skill == Skill.UpgradeCost) {
             Controller.instance.CheckUpdateElevator();
         }
         profile = null;

@@ -262,7 +262,7 @@ public class MineShaft : MonoBehaviour
 
 		mineShaftBoost.Refresh();
 
-		if (profile.skill == Skill.MiningSpeed)
+		if (profile.skill == Skill.UpgradeCost)
 			Controller.instance.CheckUpdateMineShaft();
 
 		profile.cooldownRemaining = profile.cooldown;
@@ -355,7 +355,7 @@ public class MineShaft : MonoBehaviour
 		
 		mineShaftBoost.Refresh();
 
-		if (profile.skill == Skill.MiningSpeed)
+		if (profile.skill == Skill.UpgradeCost)
 			Controller.instance.CheckUpdateMineShaft();
 
 		profile = null;
