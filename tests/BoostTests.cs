@@ -111,6 +111,7 @@ public class BoostTests : GameTest
         MyAdvertisement.Ready = true;
         Play("click Graphic.collectPopup.doubleButton");
         Assert.Equal("28.8K", Shown("Graphic.collectPopup.offlineCash"));
+        Assert.Equal("02:00:00", Shown("Graphic.collectPopup.offlineTime"));
         Assert.DoesNotContain("doubleButton", ShownParts());
 
         double cash = Cash();

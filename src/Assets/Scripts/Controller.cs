@@ -555,7 +555,7 @@ public class Controller : MonoBehaviour
     {
 		offlineCashFactor		= 2;
 
-		int time = Utilities.GetOfflineTime(data.mine[data.targetMine].offline);
+		int time = Mathf.Clamp(Utilities.GetOfflineTime(data.mine[data.targetMine].offline), 0, setting.configuration.maxStorageTime);
 		graphic.OfflineCashDisplay(offlineCash * offlineCashFactor, time);
 		graphic.DoubleIdleCashRewardedDisplay();
 	}
