@@ -7,7 +7,7 @@ public class Cabin : MonoBehaviour { // class
     [SerializeField]
     private SpriteRenderer mineral;
 
-    private void Start() {
+    private void Awake() {
         spriteSize = mineral.size;
     }
 
