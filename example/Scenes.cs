@@ -102,6 +102,7 @@ public static partial class Player
         Place(graphic, "mainScreen", main);
         foreach (var f in typeof(Graphic).GetFields(Fields).Where(f => popup.ContainsKey(f.Name)))
             Place(graphic, f.Name, popup[f.Name]);
+        Set(graphic, "shopPopup.boothOffset", 400f);
         Set(graphic, "settingPopup.musicLabel", Label("musicLabel", popup["settingPopup"], "MUSIC ON"));
         Set(graphic, "settingPopup.soundLabel", Label("soundLabel", popup["settingPopup"], "SOUND ON"));
         foreach (var name in new[] { "elevatorPopup", "mineShaftPopup", "warehousePopup" })
