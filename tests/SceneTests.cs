@@ -1,0 +1,153 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// J1 Splash, J19 input, J20 the mine's look, J21 JSON, J22 popups.
+public class SceneTests : GameTest
+{
+    static T Get<T>(object o, string field)
+        => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+    static float CameraY => Camera.main.transform.position.y;
+
+    /// <summary>Holds the pointer at y, waits past the press time, drags it to y2 and lets go once the camera has settled.</summary>
+    static void Drag(int y, int y2) => Play($"mouse down 540 {y}", "wait 0.3", $"mouse move 540 {y2}", "wait 5", $"mouse up 540 {y2}", "wait 1");
+
+    [Fact]
+    public void SplashFillsItsBarOverTheLoadingTimeThenOpensTheGame()
+    {
+        Player.Boot();
+        var fills = new List<float>();
+        float time = 0;
+        while (Object.FindObjectsOfType<Controller>().Length == 0 && time < 10)
+        {
+            fills.Add(float.Parse(Shown("Loading.fillBar"), CultureInfo.InvariantCulture));
+            Play("wait 0.02");
+            time += 0.02f;
+        }
+        Assert.Equal(0, fills[0]);
+        Assert.Equal(1, fills[^1]);
+        Assert.Equal(fills.OrderBy(f => f), fills);
+        Assert.InRange(time, 3, 4.5); // loadingTime 3 s, in steps of whole frames
+        Assert.Empty(Object.FindObjectsOfType<Loading>());
+        Play("wait 0.02");
+        Assert.Equal("20", Shown("Graphic.mainScreen.cash"));
+    }
+
+    [Fact]
+    public void DragMovesTheCameraWithinItsLimitsAndATapSpawnsTheEffectWhereItLanded()
+    {
+        Drag(900, 1500); // the finger goes up a third of the screen: the camera goes down as far
+        Assert.InRange(CameraY, -6.7, -6.6);
+        Drag(1900, 100);  // far down: the camera stops at its top
+        Assert.InRange(CameraY, 2.99, 3);
+        for (int i = 0; i < 4; i++)
+            Drag(100, 1900);
+        Assert.InRange(CameraY, -45, -44.99); // and at the last floor
+
+        Play("mouse down 540 1440", "wait 0.05", "mouse up 540 1440", "wait 0.02");
+        Assert.Contains($"tap effect at 0 {(CameraY + 5.333).ToString("0.###", CultureInfo.InvariantCulture)}", Play("show"));
+        Play("mouse down 100 100", "wait 0.5", "mouse up 100 100", "wait 0.02"); // a hold is no tap
+        Assert.Single(Object.FindObjectsOfType<DisableSelf>());
+    }
+
+    [Fact]
+    public void WorldButtonFiresWhenOnAndNotWhenOffOrUnderTheUI()
+    {
+        EventSystem.HostHits.Add(new RaycastResult());
+        Play("click Controller.unlockButton");
+        Assert.Empty(Find<Controller>().MineShafts);
+        EventSystem.HostHits.Clear();
+        Play("click Controller.unlockButton");
+        Assert.Single(Find<Controller>().MineShafts);
+        Assert.Contains("off", Play("click Controller.unlockButton")); // 10 left, the next costs 50
+        Assert.Single(Find<Controller>().MineShafts);
+    }
+
+    [Theory]
+    [InlineData(Mineral.Coal)]
+    [InlineData(Mineral.Gold)]
+    public void MineralPicksTheMinesLook(Mineral mineral)
+    {
+        if (mineral != Mineral.Coal)
+            Play("call Controller SetCash 50000", $"call Controller UnlockMine {(int)mineral}", "wait 5");
+        Play("click Controller.unlockButton", "wait 3");
+        var environment = Find<Environment>();
+        Assert.Equal(mineral + " vfx", Get<ParticleSystemRenderer>(environment, "collectUp").material.name);
+        Assert.Equal(mineral + " vfx", Get<ParticleSystemRenderer>(environment, "collectDown").material.name);
+        Assert.Equal(mineral + " ore", Get<SpriteRenderer>(environment, "mineralOnCabin").sprite.name);
+        var look = Find<MineralMine>();
+        Assert.Equal(mineral + " room", Get<SpriteRenderer>(look, "room").sprite.name);
+        Assert.Equal(mineral + " crate", Get<SpriteRenderer>(look, "crate").sprite.name);
+        var sparks = Find<MineShaft>().GetComponentsInChildren<MineralSpark>();
+        Assert.Equal(new[] { mineral.ToString() }, sparks.Where(s => s.GetComponentsInChildren<Animation>().Length > 0)
+            .Select(s => s.name.Split(' ')[0]));
+    }
+
+    [Fact]
+    public void CabinOreGrowsWithItsLoad()
+    {
+        Play("call Controller SetCash 40", "click Controller.unlockButton", "click Controller.unlockButton",
+            "click MineShaft#1.appointButton", "click MineShaft#2.appointButton", "wait 10", "click Elevator.appointButton");
+        var ore = Get<SpriteRenderer>(Find<Cabin>(), "mineral");
+        var seen = new List<(string, float)>();
+        for (int i = 0; i < 600; i++)
+        {
+            Play("wait 0.02");
+            var state = (Shown("Elevator.cabinLabel"), ore.size.y);
+            if (seen.Count == 0 || seen[^1] != state)
+                seen.Add(state);
+        }
+        Assert.Equal(new[] { ("0", 0f), ("20", 0.2f), ("70", 0.7f), ("0", 0f) }, seen); // a load of 100
+    }
+
+    [Fact]
+    public void JsonTextParsesIntoNodesWhoseMembersAndItemsCanBeRead()
+    {
+        var node = SimpleJSON.JSON.Parse("{\"name\":\"Coal\",\"levels\":[10,25.5,{\"bonus\":true}],\"none\":null}");
+        Assert.Equal(3, node.Count);
+        Assert.Equal("Coal", node["name"].Value);
+        Assert.Equal(3, node["levels"].Count);
+        Assert.Equal("25.5", node["levels"][1].Value);
+        Assert.Equal("true", node["levels"][2]["bonus"].Value);
+        Assert.Equal("null", node["none"].Value);
+        Assert.Null(node["missing"]);
+        Assert.Null(node["levels"][3]);
+    }
+
+    [Fact]
+    public void EachDialogOpensAndClosesWithTheOverlayAndTheCameraStaysWhileOneIsOpen()
+    {
+        foreach (var dialog in System.Enum.GetValues<Graphic.Dialog>())
+        {
+            var name = char.ToLower(dialog.ToString()[0]) + dialog.ToString().Substring(1) + (dialog == Graphic.Dialog.WorldMap ? "" : "Popup");
+            var overlay = dialog == Graphic.Dialog.Shop || dialog == Graphic.Dialog.WorldMap ? "" : "overlay ";
+            float y = CameraY;
+            Play($"call Graphic ShowPopup true {dialog}");
+            Assert.Contains("popups: " + overlay + name + "\n", Play("show"));
+            Drag(900, 1500);
+            Assert.Equal(y, CameraY);
+            Play($"call Graphic ShowPopup false {dialog}");
+            Assert.Contains("popups: \n", Play("show"));
+            Drag(900, 1500);
+            Assert.InRange(CameraY, y - 6.7, y - 6.6);
+            Drag(1500, 900);
+        }
+    }
+
+    [Fact]
+    public void ClosingTheShopOverTheInventoryKeepsTheCameraStillAndTheShopScrollsToABooth()
+    {
+        Play("call Controller InventoryDisplay", "call Graphic ShowPopup true Shop", "call Graphic SetShopBoothPosition 2");
+        var shop = Get<Graphic.ShopPopup>(Find<Graphic>(), "shopPopup");
+        Assert.Equal(shop.boothOffset * 2, shop.content.anchoredPosition.y);
+        Assert.NotEqual(0, shop.boothOffset);
+        Play("call Graphic ShowPopup false Shop");
+        Drag(900, 1500);
+        Assert.Equal(0, CameraY);
+    }
+}
