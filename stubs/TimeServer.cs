@@ -4,6 +4,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 
 public static class TimeServer
 {
@@ -20,7 +21,9 @@ public static class TimeServer
         listener = new HttpListener();
         listener.Prefixes.Add(url);
         listener.Start();
-        Serve(listener, offsetSeconds);
+        // off the caller's synchronization context: a test runner waits for the async void loops started on its own
+        var server = listener;
+        Task.Run(() => Serve(server, offsetSeconds));
         return url;
     }
 
