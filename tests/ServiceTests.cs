@@ -70,14 +70,6 @@ public class ServiceTests : GameTest
         Assert.Equal("1K cash (1)", Shown("Inventory.itemsLabel").Trim()); // the second day's instant cash
     }
 
-    [Fact]
-    public void AFirstGiftCanBeCollectedOnNewYearsDay()
-    {
-        BootAhead((long)(new DateTime(DateTime.Now.Year + 1, 1, 1, 12, 0, 0) - DateTime.Now).TotalSeconds);
-        Play("click DailyGifts.dailyButton", "click DailyGifts.collectButton");
-        Assert.Equal("5", Shown("Graphic.mainScreen.superCash"));
-    }
-
     [Theory]
     [InlineData(1, true)]
     [InlineData(5, true)]

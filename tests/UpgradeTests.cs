@@ -17,7 +17,7 @@ public class UpgradeTests : GameTest
     [Fact]
     public void ShaftPopupShowsEachStepsPriceAndUpgradingPaysAndRaisesTheLevel()
     {
-        Play("click Controller.unlockButton", "call Controller SetCash 990", "click MineShaft.levelButton"); // cash 1000
+        Play("click Controller.unlockButton", "call Controller SetCash 890", "click MineShaft.levelButton"); // cash 900
         Assert.Contains("mineShaftPopup", Play("show"));
         Assert.Equal("Level 1", Shown("Graphic.mineShaftPopup.level"));
         Assert.Equal("Next boost at level 10", Shown("Graphic.mineShaftPopup.nextBoostAtLevel"));
@@ -46,7 +46,7 @@ public class UpgradeTests : GameTest
         Assert.Null(Shown("Graphic.mineShaftPopup.upgradeButton"));
 
         Play("click Graphic.mineShaftPopup.upgradeButton");
-        Assert.Equal("128", Shown("Graphic.mainScreen.cash"));
+        Assert.Equal("28", Shown("Graphic.mainScreen.cash"));
         Assert.Equal("5", Shown("Graphic.mainScreen.superCash"));
         Assert.Equal("Level 19", Shown("Graphic.mineShaftPopup.level"));
         Assert.Equal("Level 19", Shown("MineShaft#1.levelLabel"));
