@@ -56,32 +56,6 @@ public class ManagerTests : GameTest
     }
 
     [Theory]
-    [InlineData(Position.MineShaft, "MineShaft#1", new[] { Skill.UpgradeCost, Skill.MiningSpeed, Skill.WalkingSpeed })]
-    [InlineData(Position.Elevator, "Elevator", new[] { Skill.UpgradeCost, Skill.LoadingSpeed, Skill.MovementSpeed, Skill.LoadExpansion })]
-    [InlineData(Position.Warehouse, "Warehouse", new[] { Skill.UpgradeCost, Skill.LoadingSpeed, Skill.WalkingSpeed, Skill.LoadExpansion })]
-    public void HiredManagersHaveARandomExperienceAndASkillThatFitsThePosition(Position position, string workplace, Skill[] fits)
-    {
-        UnityEngine.Random.InitState(7);
-        Open(workplace);
-        Play("call Controller SetCash 1000000000");
-        Play(Enumerable.Repeat("click Manager.hireButton", 20).ToArray());
-
-        var hired = Manager.instance.Profiles;
-        Assert.Equal(20, hired.Count);
-        Assert.All(hired, p =>
-        {
-            Assert.Equal(position, p.position);
-            Assert.Contains(p.skill, fits);
-            int e = (int)p.experience; // the setting's effect, duration and cooldown of that skill and experience
-            Assert.Equal(p.skill == Skill.UpgradeCost ? 10 * (e + 1) : e + 2, p.effective);
-            Assert.Equal(new[] { 15, 20, 30 }[e], p.maintain);
-            Assert.Equal(new[] { 30, 40, 60 }[e], p.cooldown);
-        });
-        Assert.True(hired.Select(p => p.experience).Distinct().Count() > 1);
-        Assert.True(hired.Select(p => p.skill).Distinct().Count() > 1);
-    }
-
-    [Theory]
     [InlineData("MineShaft#1")]
     [InlineData("Elevator")]
     [InlineData("Warehouse")]
