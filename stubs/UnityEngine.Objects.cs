@@ -96,7 +96,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
-        public T[] GetComponents<T>() => Collect<T>(true, true).ToArray();
 
         /// <summary>Depth first, this object first; only active objects unless includeInactive.</summary>
         public T GetComponentInChildren<T>(bool includeInactive = false)
@@ -144,7 +143,6 @@ namespace UnityEngine
         [SerializeField] internal Vector3 localPos, localEuler;
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
-        public int childCount => kids.Count;
         public Transform GetChild(int index) => kids[index];
         public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
 
@@ -154,7 +152,6 @@ namespace UnityEngine
             get => parentT is null ? localPos : parentT.position + localPos;
             set => localPos = parentT is null ? value : value - parentT.position;
         }
-        public Vector3 localEulerAngles { get => localEuler; set => localEuler = Wrap(value); }
         /// <summary>Angles add up along the parents (right for turns about one axis).</summary>
         public Vector3 eulerAngles
         {
@@ -185,12 +182,6 @@ namespace UnityEngine
         {
             var list = Siblings();
             if (list.Remove(this)) list.Insert(0, this);
-        }
-
-        public void SetAsLastSibling()
-        {
-            var list = Siblings();
-            if (list.Remove(this)) list.Add(this);
         }
 
         /// <summary>The parent's children, or the scene's roots as transforms (a live view).</summary>
@@ -279,7 +270,6 @@ namespace UnityEngine
     {
         [SerializeField] float m_OrthographicSize = 5;
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-        public bool orthographic => true;
         /// <summary>Screen.width / Screen.height.</summary>
         public float aspect => (float)Screen.width / Screen.height;
         /// <summary>The first enabled Camera on an active object of the scene.</summary>

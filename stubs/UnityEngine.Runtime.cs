@@ -15,9 +15,6 @@ namespace UnityEngine
         /// <summary>For the host only: the fixed frame length (Time.deltaTime).</summary>
         public static float DeltaTime => 0.02f;
 
-        /// <summary>For the host only: frames run since the last Reset.</summary>
-        public static int FrameCount => Engine.frame;
-
         /// <summary>For the host only: build() creates the scene's objects with new GameObject/AddComponent;
         /// Awake/OnEnable wait until it returns.</summary>
         public static void RegisterScene(string name, Action build) { Engine.scenes[name] = build; }

@@ -48,8 +48,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
 
         /// <summary>For the host only: what the editor's event list sets up. method may be "set_enabled" etc.;
         /// arg is null (no argument) or an Object, int, float, string or bool.</summary>

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -59,7 +58,6 @@ namespace UnityEngine
         public static Vector3 down => new Vector3(0, -1, 0);
         public static Vector3 left => new Vector3(-1, 0, 0);
         public static Vector3 right => new Vector3(1, 0, 0);
-        public static Vector3 forward => new Vector3(0, 0, 1);
         public static Vector3 back => new Vector3(0, 0, -1);
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float)Math.Sqrt(sqrMagnitude);
@@ -115,26 +113,18 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public Color(float r, float g, float b) : this(r, g, b, 1) { }
         public static Color white => new Color(1, 1, 1, 1);
-        public static Color black => new Color(0, 0, 0, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
         /// <summary>Rounds half to even, like Unity.</summary>
         public static int RoundToInt(float f) => (int)Math.Round(f);
-        public static float Min(float a, float b) => a < b ? a : b;
-        public static float Max(float a, float b) => a > b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
-        public static float Abs(float f) => Math.Abs(f);
     }
 
     public static class Random
@@ -145,7 +135,6 @@ namespace UnityEngine
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
         /// <summary>A float in [min, max].</summary>
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
-        public static float value => (float)rng.NextDouble();
         public static Vector3 insideUnitSphere
         {
             get
@@ -165,7 +154,6 @@ namespace UnityEngine
         /// <summary>Writes the message to stdout.</summary>
         public static void Log(object message) { Console.WriteLine(message); }
         public static void LogWarning(object message) { Console.Error.WriteLine(message); }
-        public static void LogError(object message) { Console.Error.WriteLine(message); }
         public static void LogException(Exception exception) { Console.Error.WriteLine(exception); }
     }
 
@@ -175,7 +163,6 @@ namespace UnityEngine
         public static float deltaTime => Host.DeltaTime;
         /// <summary>Game time: frames run times the frame length; never the wall clock.</summary>
         public static float time => (float)Engine.Now;
-        public static int frameCount => Host.FrameCount;
     }
 
     public static class Screen
@@ -261,13 +248,8 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) =>
-            Data.TryGetValue(key, out var v) ? v is float f ? f : v is int i ? i : defaultValue : defaultValue;
-        public static bool HasKey(string key) => Data.ContainsKey(key);
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
-        public static void DeleteKey(string key) { Data.Remove(key); Save(); }
 
         public static void Save()
         {
@@ -317,7 +299,6 @@ namespace UnityEngine
 
         public string url { get; }
         public string text { get; } = "";
-        public byte[] bytes { get; } = new byte[0];
         /// <summary>Null on success.</summary>
         public string error { get; }
         public bool isDone => true;
@@ -328,8 +309,7 @@ namespace UnityEngine
             try
             {
                 using var response = http.GetAsync(url).GetAwaiter().GetResult();
-                bytes = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
-                text = Encoding.UTF8.GetString(bytes);
+                text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
             }
             catch (Exception e)
