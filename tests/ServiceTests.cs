@@ -68,6 +68,11 @@ public class ServiceTests : GameTest
         Play("click DailyGifts.dailyButton", "click DailyGifts.collectButton", "call Controller InventoryDisplay");
         Assert.Equal("5", Shown("Graphic.mainScreen.superCash"));
         Assert.Equal("1K cash (1)", Shown("Inventory.itemsLabel").Trim()); // the second day's instant cash
+        Play("call DailyGifts CloseDailyGiftPopup");
+        Assert.Contains("is off", Play("click DailyGifts.dailyButton", "click DailyGifts.collectButton")); // taken on the server's day
+        Play("call DailyGifts CloseDailyGiftPopup", "quit");
+        BootAhead(86400);
+        Assert.Contains("is off", Play("click DailyGifts.dailyButton", "click DailyGifts.collectButton"));
     }
 
     [Theory]

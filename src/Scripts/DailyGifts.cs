@@ -96,7 +96,7 @@ public class DailyGifts : MonoBehaviour
         }
         Sound.instance.Play("Rewarded");
         Notify.instance.ShowNotification("Collect successfully.");
-        lastGift = DateTime.Now;
+        lastGift = current;
         ++dailyGift;
     }
     void Collect(Gifts gift) {
