@@ -1,17 +1,10 @@
-// Stand-in for the Spine runtime (Spine, Spine.Unity): a SkeletonAnimator's skeleton and its skin.
+// Stand-in for the Spine runtime (Spine, Spine.Unity): a SkeletonAnimator's skeleton.
 namespace Spine
 {
-    public class Skin
-    {
-        public string Name { get; }
-        public Skin(string name) { Name = name; }
-    }
-
     public class Skeleton
     {
-        public Skin Skin { get; private set; }
-        /// <summary>Any name is taken (there is no skeleton data here).</summary>
-        public void SetSkin(string skinName) { Skin = new Skin(skinName); }
+        /// <summary>Any name is taken (there is no skeleton data or drawing here).</summary>
+        public void SetSkin(string skinName) { }
     }
 }
 

@@ -35,7 +35,6 @@ namespace UnityEngine
         public static void Destroy(Object obj) { Engine.Destroy(obj); }
         /// <summary>Components on active objects of the scene, in hierarchy order.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find<T>(typeof(T)).ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Engine.Find<Object>(type).ToArray();
     }
 
     public sealed class GameObject : Object
@@ -48,7 +47,6 @@ namespace UnityEngine
         public bool activeSelf => self;
         public bool activeInHierarchy => self && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, new Type[0]) { }
         /// <summary>A new root object of the scene with a Transform and the given components.</summary>
         public GameObject(string name, params Type[] components)
@@ -294,10 +292,8 @@ namespace UnityEngine
     {
         [SerializeField] Sprite m_Sprite;
         [SerializeField] Vector2 m_Size = Vector2.one;
-        [SerializeField] Color m_Color = Color.white;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Vector2 size { get => m_Size; set => m_Size = value; }
-        public Color color { get => m_Color; set => m_Color = value; }
     }
 
     public class ParticleSystemRenderer : Renderer { }
@@ -313,10 +309,9 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         [SerializeField] float m_Speed = 1;
-        string state = "";
         public float speed { get => m_Speed; set => m_Speed = value; }
-        /// <summary>Switches to that state (no clips run here).</summary>
-        public void Play(string stateName) { state = stateName; }
+        /// <summary>No states or clips run here.</summary>
+        public void Play(string stateName) { }
     }
 
     /// <summary>No clips here: a clip plays until stopped.</summary>

@@ -173,13 +173,11 @@ namespace UnityEngine
     /// is written "", a null list or array [], enums as numbers, object references as {"instanceID":n}.</summary>
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
             var stream = new MemoryStream();
-            using (var w = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+            using (var w = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
                 WriteObject(w, obj, obj.GetType(), 0);
             return Encoding.UTF8.GetString(stream.ToArray());
         }
@@ -210,7 +208,6 @@ namespace UnityEngine
             else if (t == typeof(bool)) w.WriteBooleanValue((bool)v);
             else if (t == typeof(float)) w.WriteNumberValue((float)v);
             else if (t == typeof(double)) w.WriteNumberValue((double)v);
-            else if (t == typeof(ulong)) w.WriteNumberValue((ulong)v);
             else if (t.IsPrimitive || t.IsEnum) w.WriteNumberValue(Convert.ToInt64(v));
             else if (typeof(Object).IsAssignableFrom(t))
             {

@@ -88,10 +88,8 @@ namespace UnityEngine.UI
     public class Image : MonoBehaviour
     {
         [SerializeField] Sprite m_Sprite;
-        [SerializeField] Color m_Color = Color.white;
         [SerializeField] float m_FillAmount = 1;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public Color color { get => m_Color; set => m_Color = value; }
         /// <summary>Clamped to [0, 1].</summary>
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
         /// <summary>Blank sprites have no pixel size: the RectTransform keeps its size.</summary>
