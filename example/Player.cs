@@ -160,7 +160,7 @@ public static partial class Player
         foreach (var method in target.GetType().GetMethods().Where(m => m.Name == words[2] && m.GetParameters().Length == args.Length))
         {
             object[] values;
-            try { values = method.GetParameters().Select((p, i) => Argument(args[i], p.ParameterType)).ToArray(); }
+            try { values = method.GetParameters().Select((p, i) => Argument(args[i], p.ParameterType, output)).ToArray(); }
             catch (Exception) { continue; }
             var result = method.Invoke(target, values);
             if (method.ReturnType != typeof(void))
@@ -170,8 +170,11 @@ public static partial class Player
         throw new ArgumentException($"no public {words[2]} with {args.Length} argument(s) on {words[1]}");
     }
 
-    static object Argument(string s, Type type)
+    /// <summary>An Action argument is a callback that prints "called back: " and the word.</summary>
+    static object Argument(string s, Type type, TextWriter output)
     {
+        if (type == typeof(Action))
+            return (Action)(() => output.WriteLine("called back: " + s));
         if (type.IsEnum)
             return Enum.Parse(type, s, true);
         if (typeof(Component).IsAssignableFrom(type))
@@ -182,9 +185,10 @@ public static partial class Player
         return Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
     }
 
-    static string Text(object o) => o is IFormattable f ? f.ToString("0.###", CultureInfo.InvariantCulture) : o?.ToString() ?? "null";
+    static string Text(object o) => o is IFormattable f && !(o is Enum) ? f.ToString("0.###", CultureInfo.InvariantCulture) : o?.ToString() ?? "null";
 
-    /// <summary>Open popups, shown parts, every non-empty label, fill bars and buttons that are off, of the active objects.</summary>
+    /// <summary>Open popups, shown parts, every non-empty label, fill bars, the shop's scroll, the sprites and materials
+    /// (a sprite renderer's with its size) and buttons that are off, of the active objects.</summary>
     static void Show(TextWriter output)
     {
         var scripts = Scripts();
@@ -193,7 +197,7 @@ public static partial class Player
         var open = new List<string>();
         var shown = new List<string>();
         var lines = new List<string>();
-        var seen = new HashSet<GameObject>();
+        var seen = new HashSet<object>();
         foreach (var script in scripts)
         {
             var type = script.GetType();
@@ -204,7 +208,7 @@ public static partial class Player
                 var name = owner + "." + path;
                 var field = path.Substring(path.LastIndexOf('.') + 1);
                 var go = value as GameObject ?? (value as Component)?.gameObject;
-                if (go == null || !go.activeInHierarchy || prefabs.Contains(go) || !seen.Add(go))
+                if (go == null || !go.activeInHierarchy || prefabs.Contains(go) || !seen.Add(value))
                     return;
                 if (value is GameObject && (path.StartsWith("popup.") || field.EndsWith("Popup")))
                     open.Add(path.StartsWith("popup.") ? path.Substring(6) : name);
@@ -222,6 +226,10 @@ public static partial class Player
                 else if (field.IndexOf("fill", StringComparison.OrdinalIgnoreCase) >= 0)
                     lines.Add(name + " = " + Text(value is Image image ? image.fillAmount
                         : value is RectTransform rect ? rect.sizeDelta.x : value is SpriteRenderer sprite ? sprite.size.x : 0f));
+                else if (value is RectTransform content && field == "content")
+                    lines.Add($"{name} = {Text(content.anchoredPosition.x)} {Text(content.anchoredPosition.y)}");
+                else if (((value as Image)?.sprite ?? (Object)(value as SpriteRenderer)?.sprite ?? (value as Renderer)?.material) is Object art && art)
+                    lines.Add(name + " = " + art.name + (value is SpriteRenderer s ? $" {Text(s.size.x)}x{Text(s.size.y)}" : ""));
                 else if (value is GUIButton && !go.GetComponent<BoxCollider2D>().enabled || value is Button button && !button.interactable)
                     lines.Add(name + " = off");
             });

@@ -100,11 +100,14 @@ public static partial class Player
             Set(graphic, "popup." + f.Name, popup[f.Name].gameObject);
         }
         Place(graphic, "mainScreen", main);
+        EventSystem.HostCovers.Clear(); // the popups that fill the screen: a tap on them reaches no world button
+        EventSystem.HostCovers.AddRange(new[] { "overlay", "shopPopup", "worldMap" }.Select(name => popup[name].gameObject));
         foreach (var f in typeof(Graphic).GetFields(Fields).Where(f => popup.ContainsKey(f.Name)))
             Place(graphic, f.Name, popup[f.Name]);
         Set(graphic, "shopPopup.boothOffset", 400f);
         Set(graphic, "settingPopup.musicLabel", Label("musicLabel", popup["settingPopup"], "MUSIC ON"));
         Set(graphic, "settingPopup.soundLabel", Label("soundLabel", popup["settingPopup"], "SOUND ON"));
+        Set(graphic, "collectPopup.description", Go("description", popup["collectPopup"], active: false));
         foreach (var name in new[] { "elevatorPopup", "mineShaftPopup", "warehousePopup" })
         {
             var steps = Rect("upgradeSteps", popup[name]);
@@ -267,6 +270,9 @@ public static partial class Player
 
         var tap = Make<ParticleSystem>("TapEffect").gameObject;
         tap.AddComponent<DisableSelf>();
+        var tapClip = Named<AnimationClip>("Tap"); // its end turns the effect off
+        tapClip.AddEvent(new AnimationEvent { functionName = "Disable", time = 0.5f });
+        tap.AddComponent<Animation>().clip = tapClip;
         Set(click, "touchTime", 0.2f);
         Set(click, "effect", Prefab(tap));
 

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Object, GameObject, Component, Transform, RectTransform,
 // Behaviour, MonoBehaviour, ScriptableObject and the engine components the scripts use (Camera, renderers,
-// Animator, Animation, ParticleSystem, BoxCollider2D, AudioSource) with Sprite, Material and AudioClip.
+// Animator, Animation, ParticleSystem, BoxCollider2D, AudioSource) with Sprite, Material, AudioClip and AnimationClip.
 // Positions follow the parent's position only (no parent rotation or scale).
 using System;
 using System.Collections;
@@ -314,16 +314,54 @@ namespace UnityEngine
         public void Play(string stateName) { }
     }
 
-    /// <summary>No clips here: a clip plays until stopped.</summary>
+    /// <summary>A blank clip with events: no curves, so its length is its last event's time.
+    /// Its public constructor is for the host only (new AnimationClip { name = ... }).</summary>
+    public class AnimationClip : Object
+    {
+        readonly List<AnimationEvent> events = new List<AnimationEvent>();
+        public float length { get { float end = 0; foreach (var e in events) end = Math.Max(end, e.time); return end; } }
+        public void AddEvent(AnimationEvent evt) { events.Add(evt); }
+        internal List<AnimationEvent> Events => events;
+    }
+
+    public class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
+    }
+
+    /// <summary>Its clip plays when its object becomes active (playAutomatically), sends each event to the object's
+    /// scripts when it reaches the event's time and stops at its end. Clips are not named here: Play(name) plays
+    /// the clip, and without one a play lasts until Stop.</summary>
     public class Animation : Behaviour
     {
-        string clip = "";
+        [SerializeField] AnimationClip m_Clip;
         bool playing;
+        double start, played;
+        public AnimationClip clip { get => m_Clip; set => m_Clip = value; }
         public bool isPlaying => playing;
-        public bool Play() { playing = true; return true; }
-        public bool Play(string animation) { clip = animation; playing = true; return true; }
-        public void PlayQueued(string animation) { Play(animation); }
+        public bool Play()
+        {
+            playing = true;
+            start = Engine.Now;
+            played = -1;
+            if (m_Clip != null && !Engine.animations.Contains(this)) Engine.animations.Add(this);
+            return true;
+        }
+        public bool Play(string animation) => Play();
+        public void PlayQueued(string animation) { Play(); }
         public void Stop() { playing = false; }
+
+        /// <summary>Once a frame while the clip plays: the events it passed, then its end (or its object's deactivation) stops it.</summary>
+        internal void Tick()
+        {
+            if (!playing || destroyed || !gameObject.activeInHierarchy) { playing = false; return; }
+            double was = played;
+            played = Engine.Now - start + 1e-4;
+            foreach (var e in m_Clip.Events.ToArray())
+                if (e.time > was && e.time <= played) gameObject.SendMessage(e.functionName);
+            if (played >= m_Clip.length) playing = false;
+        }
     }
 
     public class Collider2D : Behaviour { }

@@ -65,6 +65,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> ticking = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> doomed = new List<Object>();
+        internal static readonly List<Animation> animations = new List<Animation>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static bool building, inFrame;
         internal static int frame;
@@ -115,6 +116,7 @@ namespace UnityEngine
         /// <summary>Awake once, then OnEnable if enabled, when the object is active in the scene.</summary>
         internal static void Wake(Component c)
         {
+            if (c is Animation a && a.clip != null && Live(a.gameObject)) a.Play();
             if (!(c is MonoBehaviour b) || b.destroyed || !Live(b.gameObject)) return;
             if (!b.awoken)
             {
@@ -236,6 +238,8 @@ namespace UnityEngine
             foreach (var c in coroutines.ToArray())
                 if (!c.done && Ready(c)) Step(c);
             coroutines.RemoveAll(c => c.done);
+            foreach (var a in animations.ToArray()) a.Tick();
+            animations.RemoveAll(a => !a.isPlaying);
             while (doomed.Count > 0)
             {
                 var o = doomed[0];
@@ -315,7 +319,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            roots.Clear(); scenes.Clear(); ticking.Clear(); coroutines.Clear(); doomed.Clear();
+            roots.Clear(); scenes.Clear(); ticking.Clear(); coroutines.Clear(); doomed.Clear(); animations.Clear();
             building = inFrame = false;
             frame = 0;
             pendingScene = null;
@@ -323,7 +327,7 @@ namespace UnityEngine
             Input.Reset();
             PlayerPrefs.Forget();
             EventSystem.current = null;
-            EventSystem.HostHits.Clear();
+            EventSystem.HostCovers.Clear();
             AudioSource.HostOneShots = 0;
             AudioSource.HostLastOneShot = null;
             Application.LastOpenedURL = null;

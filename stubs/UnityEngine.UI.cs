@@ -131,8 +131,9 @@ namespace UnityEngine.EventSystems
         /// <summary>The last enabled EventSystem.</summary>
         public static EventSystem current { get; set; }
 
-        /// <summary>For the host only: the UI hits that RaycastAll reports (none unless the host puts some here).</summary>
-        public static readonly List<RaycastResult> HostHits = new List<RaycastResult>();
+        /// <summary>For the host only: UI objects that cover the whole screen (a popup's backdrop); RaycastAll reports
+        /// the active ones wherever the pointer is, and no other UI.</summary>
+        public static readonly List<GameObject> HostCovers = new List<GameObject>();
 
         void OnEnable() { current = this; }
         void OnDisable() { if (current == this) current = null; }
@@ -140,7 +141,8 @@ namespace UnityEngine.EventSystems
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            raycastResults.AddRange(HostHits);
+            foreach (var cover in HostCovers)
+                if (cover && cover.activeInHierarchy) raycastResults.Add(new RaycastResult { gameObject = cover });
         }
     }
 }
