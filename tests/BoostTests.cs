@@ -61,7 +61,7 @@ public class BoostTests : GameTest
         Play($"click {workplace}.levelButton");
         var label = $"Graphic.{popup}.upgradePrice";
         Assert.Equal(price, Shown(label));
-        Play($"click {workplace}.boostButton");
+        Play($"call Graphic ShowPopup false {workplace}", $"click {workplace}.boostButton", $"click {workplace}.levelButton");
         Assert.Equal(cut, Shown(label));
         Play("wait 16"); // the boost is over: the full price again
         Assert.Equal(price, Shown(label));
@@ -103,6 +103,7 @@ public class BoostTests : GameTest
         Assert.Contains("collectPopup", Popups());
         Assert.Equal("02:00:00", Shown("Graphic.collectPopup.offlineTime"));
         Assert.Equal("14.4K", Shown("Graphic.collectPopup.offlineCash"));
+        Assert.DoesNotContain("collectPopup.description", ShownParts()); // shown once the ad doubled the cash
 
         MyAdvertisement.Ready = false;
         Play("click Graphic.collectPopup.doubleButton");
@@ -113,6 +114,7 @@ public class BoostTests : GameTest
         Assert.Equal("28.8K", Shown("Graphic.collectPopup.offlineCash"));
         Assert.Equal("02:00:00", Shown("Graphic.collectPopup.offlineTime"));
         Assert.DoesNotContain("doubleButton", ShownParts());
+        Assert.Contains("collectPopup.description", ShownParts());
 
         double cash = Cash();
         UnityEngine.Random.InitState(1);

@@ -1,17 +1,12 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 // J1 Splash, J19 input, J20 the mine's look, J21 JSON, J22 popups.
 public class SceneTests : GameTest
 {
-    static T Get<T>(object o, string field)
-        => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-
     static float CameraY => Camera.main.transform.position.y;
 
     /// <summary>Holds the pointer at y, waits past the press time, drags it to y2 and lets go once the camera has settled.</summary>
@@ -39,7 +34,7 @@ public class SceneTests : GameTest
     }
 
     [Fact]
-    public void DragMovesTheCameraWithinItsLimitsAndATapSpawnsTheEffectWhereItLanded()
+    public void DragMovesTheCameraWithinItsLimitsAndATapSpawnsTheEffectWhereItLandedUntilItsClipEnds()
     {
         Drag(900, 1500); // the finger goes up a third of the screen: the camera goes down as far
         Assert.InRange(CameraY, -6.7, -6.6);
@@ -51,19 +46,21 @@ public class SceneTests : GameTest
 
         Play("mouse down 540 1440", "wait 0.05", "mouse up 540 1440", "wait 0.02");
         Assert.Contains($"tap effect at 0 {(CameraY + 5.333).ToString("0.###", CultureInfo.InvariantCulture)}", Play("show"));
+        var effect = Object.FindObjectsOfType<DisableSelf>().Single();
+        Assert.DoesNotContain("tap effect", Play("wait 0.5", "show")); // its clip's end turns it off
         Play("mouse down 100 100", "wait 0.5", "mouse up 100 100", "wait 0.02"); // a hold is no tap
-        Assert.Single(Object.FindObjectsOfType<DisableSelf>());
+        Assert.Empty(Object.FindObjectsOfType<DisableSelf>());
+        Play("mouse down 100 100", "wait 0.05", "mouse up 100 100", "wait 0.02");
+        Assert.Same(effect, Object.FindObjectsOfType<DisableSelf>().Single()); // the pool's
     }
 
     [Fact]
-    public void WorldButtonFiresWhenOnAndNotWhenOffOrUnderTheUI()
+    public void WorldButtonFiresWhenOnAndNotWhenOffOrUnderAPopup()
     {
-        EventSystem.HostHits.Add(new RaycastResult());
-        Play("click Controller.unlockButton");
-        Assert.Empty(Find<Controller>().MineShafts);
-        EventSystem.HostHits.Clear();
-        Play("click Controller.unlockButton");
-        Assert.Single(Find<Controller>().MineShafts);
+        Play("click Controller.unlockButton", "call Graphic ShowPopup true Setting", "click MineShaft.appointButton");
+        Assert.Null(Shown("MineShaft#1.appointButton")); // the settings cover it: no miners start
+        Play("call Graphic ShowPopup false Setting", "click MineShaft.appointButton");
+        Assert.Equal("off", Shown("MineShaft#1.appointButton"));
         Assert.Contains("off", Play("click Controller.unlockButton")); // 10 left, the next costs 50
         Assert.Single(Find<Controller>().MineShafts);
     }
@@ -76,13 +73,10 @@ public class SceneTests : GameTest
         if (mineral != Mineral.Coal)
             Play("call Controller SetCash 50000", $"call Controller UnlockMine {(int)mineral}", "wait 5");
         Play("click Controller.unlockButton", "wait 3");
-        var environment = Find<Environment>();
-        Assert.Equal(mineral + " vfx", Get<ParticleSystemRenderer>(environment, "collectUp").material.name);
-        Assert.Equal(mineral + " vfx", Get<ParticleSystemRenderer>(environment, "collectDown").material.name);
-        Assert.Equal(mineral + " ore", Get<SpriteRenderer>(environment, "mineralOnCabin").sprite.name);
-        var look = Find<MineralMine>();
-        Assert.Equal(mineral + " room", Get<SpriteRenderer>(look, "room").sprite.name);
-        Assert.Equal(mineral + " crate", Get<SpriteRenderer>(look, "crate").sprite.name);
+        var show = Play("show");
+        foreach (var look in new[] { $"Environment.collectUp = {mineral} vfx", $"Environment.collectDown = {mineral} vfx",
+            $"Cabin.mineral = {mineral} ore 1x0", $"MineralMine#1.room = {mineral} room 1x1", $"MineralMine#1.crate = {mineral} crate 1x1" })
+            Assert.Contains(look + "\n", show);
         var sparks = Find<MineShaft>().GetComponentsInChildren<MineralSpark>();
         Assert.Equal(new[] { mineral.ToString() }, sparks.Where(s => s.GetComponentsInChildren<Animation>().Length > 0)
             .Select(s => s.name.Split(' ')[0]));
@@ -93,16 +87,15 @@ public class SceneTests : GameTest
     {
         Play("call Controller SetCash 40", "click Controller.unlockButton", "click Controller.unlockButton",
             "click MineShaft#1.appointButton", "click MineShaft#2.appointButton", "wait 10", "click Elevator.appointButton");
-        var ore = Get<SpriteRenderer>(Find<Cabin>(), "mineral");
-        var seen = new List<(string, float)>();
+        var seen = new List<(string, string)>();
         for (int i = 0; i < 600; i++)
         {
             Play("wait 0.02");
-            var state = (Shown("Elevator.cabinLabel"), ore.size.y);
+            var state = (Shown("Elevator.cabinLabel"), Shown("Cabin.mineral"));
             if (seen.Count == 0 || seen[^1] != state)
                 seen.Add(state);
         }
-        Assert.Equal(new[] { ("0", 0f), ("20", 0.2f), ("70", 0.7f), ("0", 0f) }, seen); // a load of 100
+        Assert.Equal(new[] { ("0", "Coal ore 1x0"), ("20", "Coal ore 1x0.2"), ("70", "Coal ore 1x0.7"), ("0", "Coal ore 1x0") }, seen); // a load of 100
     }
 
     [Fact]
@@ -143,9 +136,9 @@ public class SceneTests : GameTest
     public void ClosingTheShopOverTheInventoryKeepsTheCameraStillAndTheShopScrollsToABooth()
     {
         Play("call Controller InventoryDisplay", "call Graphic ShowPopup true Shop", "call Graphic SetShopBoothPosition 2");
-        var shop = Get<Graphic.ShopPopup>(Find<Graphic>(), "shopPopup");
-        Assert.Equal(shop.boothOffset * 2, shop.content.anchoredPosition.y);
-        Assert.NotEqual(0, shop.boothOffset);
+        Assert.Equal("0 800", Shown("Graphic.shopPopup.content")); // booths 400 apart
+        Play("call Graphic SetShopBoothPosition 3");
+        Assert.Equal("0 1200", Shown("Graphic.shopPopup.content"));
         Play("call Graphic ShowPopup false Shop");
         Drag(900, 1500);
         Assert.Equal(0, CameraY);

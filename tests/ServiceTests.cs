@@ -166,22 +166,15 @@ public class ServiceTests : GameTest
     [Fact]
     public void InternetCheckCallsBackWhenItsServerAnswersElseShowsNoInternet()
     {
-        var network = Find<Network>();
-        bool called = false;
-        network.CheckInternetConnection(() => called = true);
-        Play("wait 0.1");
-        Assert.True(called);
+        Assert.Contains("called back: connected", Play("call Network CheckInternetConnection connected", "wait 0.1"));
         Assert.Null(Shown("Notify.notificationLabel"));
 
         var closed = new TcpListener(IPAddress.Loopback, 0);
         closed.Start();
         int port = ((IPEndPoint)closed.LocalEndpoint).Port;
         closed.Stop();
-        typeof(Network).GetField("url", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(network, $"http://127.0.0.1:{port}/");
-        called = false;
-        network.CheckInternetConnection(() => called = true);
-        Play("wait 0.1");
-        Assert.False(called);
+        typeof(Network).GetField("url", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Find<Network>(), $"http://127.0.0.1:{port}/");
+        Assert.DoesNotContain("called back", Play("call Network CheckInternetConnection connected", "wait 0.1"));
         Assert.Equal("No internet connection.", Shown("Notify.notificationLabel"));
     }
 }

@@ -11,7 +11,8 @@ public class ShaftTests : GameTest
     static T Get<T>(object o, string field)
         => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
-    static string[] Open(int shafts) => Enumerable.Repeat("click Controller.unlockButton", shafts).ToArray();
+    /// <summary>Opens that many shafts, then closes the rating popup that the fifth opens over the mine.</summary>
+    static string[] Open(int shafts) => Enumerable.Repeat("click Controller.unlockButton", shafts).Append("call Graphic ShowPopup false Rating").ToArray();
 
     static void Hire(string workplace) => Play($"click {workplace}.managerButton", "click Manager.hireButton", "call Manager CloseManagerPopup");
 
