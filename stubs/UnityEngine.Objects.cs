@@ -318,10 +318,9 @@ namespace UnityEngine
     /// Its public constructor is for the host only (new AnimationClip { name = ... }).</summary>
     public class AnimationClip : Object
     {
-        readonly List<AnimationEvent> events = new List<AnimationEvent>();
+        internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
         public float length { get { float end = 0; foreach (var e in events) end = Math.Max(end, e.time); return end; } }
         public void AddEvent(AnimationEvent evt) { events.Add(evt); }
-        internal List<AnimationEvent> Events => events;
     }
 
     public class AnimationEvent
@@ -358,7 +357,7 @@ namespace UnityEngine
             if (!playing || destroyed || !gameObject.activeInHierarchy) { playing = false; return; }
             double was = played;
             played = Engine.Now - start + 1e-4;
-            foreach (var e in m_Clip.Events.ToArray())
+            foreach (var e in m_Clip.events.ToArray())
                 if (e.time > was && e.time <= played) gameObject.SendMessage(e.functionName);
             if (played >= m_Clip.length) playing = false;
         }
