@@ -51,6 +51,43 @@ public class BoostTests : GameTest
     }
 
     [Theory]
+    [InlineData("MineShaft", 1, 25)] // the boost ended while away
+    [InlineData("Elevator", 1, 25)]
+    [InlineData("Warehouse", 1, 25)]
+    [InlineData("Elevator", 25, 35)] // the cooldown ran on while away
+    public void ASkillUsedBeforeTimeAwayCoolsDownFromTheEndOfItsBoost(string workplace, int played, int away)
+    {
+        Play("call Controller SetCash 1000", "click Controller.unlockButton");
+        Hire(workplace, 7); // a junior or a senior: at most 20 s boost, 40 s cooldown
+        Play($"click {workplace}.boostButton", $"wait {played}", "quit");
+        var data = JsonUtility.FromJson<Database.Data>(PlayerPrefs.GetString("IdleMinerData"));
+        var profile = data.mine[0].profile[0];
+        profile.skillTime = DateTime.Now.AddSeconds(-away).ToString();
+        PlayerPrefs.SetString("IdleMinerData", JsonUtility.ToJson(data));
+        Player.Boot();
+        Play("wait 5");
+        int left = profile.maintain + profile.cooldown - away;
+        Assert.InRange(Manager.instance.Profiles[0].cooldownRemaining, left - 5, left);
+        Assert.DoesNotContain("Manager.iconNotify", ShownParts());
+    }
+
+    [Theory]
+    [InlineData("MineShaft#1")]
+    [InlineData("Elevator")]
+    [InlineData("Warehouse")]
+    public void UnassigningDuringTheBoostEndsItAndTheReadyManagerLeavingTurnsTheNotifyOff(string workplace)
+    {
+        Play("call Controller SetCash 1000", "click Controller.unlockButton");
+        Hire(workplace, 7);
+        Play($"click {workplace}.boostButton", "wait 1", $"click {workplace}.managerButton", "click ProfileItem.unassignButton",
+            "click ProfileItem.assignButton", "call Manager CloseManagerPopup", "wait 62");
+        Assert.Contains(workplace + ".boostButton", ShownParts());
+        Assert.Contains("Manager.iconNotify", ShownParts());
+        Play($"click {workplace}.managerButton", "click ProfileItem.unassignButton");
+        Assert.DoesNotContain("Manager.iconNotify", ShownParts());
+    }
+
+    [Theory]
     [InlineData("MineShaft", "mineShaftPopup", "11", "10")]
     [InlineData("Elevator", "elevatorPopup", "57", "51")]
     [InlineData("Warehouse", "warehousePopup", "57", "51")]

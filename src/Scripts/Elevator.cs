@@ -163,14 +163,15 @@ public class Elevator : MonoBehaviour
         if (profile.skillTime != string.Empty) {
             int offlineTime = Utilities.GetOfflineTime(profile.skillTime);
             if (profile.cooldownRemaining > 0) {
-                profile.cooldownRemaining = profile.cooldown - offlineTime;
+                profile.cooldownRemaining = profile.maintain + profile.cooldown - offlineTime;
                 if (profile.cooldownRemaining < 0) {
                     profile.cooldownRemaining = 0;
                 }
             }
             if (profile.maintainRemaining > 0) {
                 profile.maintainRemaining = profile.maintain - offlineTime;
-                if (profile.maintainRemaining < 0) {
+                if (profile.maintainRemaining <= 0) {
+                    profile.cooldownRemaining = Mathf.Max(profile.cooldown + profile.maintainRemaining, 0);
                     profile.maintainRemaining = 0;
                 }
             }
@@ -207,6 +208,7 @@ public class Elevator : MonoBehaviour
         }
         if (profile.maintainRemaining > 0 && profile.cooldownRemaining == 0) {
             profile.cooldownRemaining = profile.cooldown;
+            profile.maintainRemaining = 0;
         }
         elevatorBoost.Refresh();
         if (profile.skill == Skill.UpgradeCost) {

@@ -130,9 +130,10 @@ public class Warehouse : MonoBehaviour
         if (profile.skillTime != string.Empty) {
             int offlineTime = Utilities.GetOfflineTime(profile.skillTime);
             if (profile.cooldownRemaining > 0) {
-                profile.cooldownRemaining = Mathf.Max(profile.cooldown - offlineTime, 0);
+                profile.cooldownRemaining = Mathf.Max(profile.maintain + profile.cooldown - offlineTime, 0);
             }
             if (profile.maintainRemaining > 0) {
+                profile.cooldownRemaining = offlineTime < profile.maintain ? 0 : Mathf.Max(profile.maintain + profile.cooldown - offlineTime, 0);
                 profile.maintainRemaining = Mathf.Max(profile.maintain - offlineTime, 0);
             }
         }
@@ -162,6 +163,7 @@ public class Warehouse : MonoBehaviour
         }
         if (profile.maintainRemaining > 0 && profile.cooldownRemaining == 0) {
             profile.cooldownRemaining = profile.cooldown;
+            profile.maintainRemaining = 0;
         }
         warehouseBoost.Refresh();
         if (profile.skill == Skill.UpgradeCost) {

@@ -292,7 +292,7 @@ public class MineShaft : MonoBehaviour
 
 			if (profile.cooldownRemaining > 0)
 			{
-				profile.cooldownRemaining = profile.cooldown - offlineTime;
+				profile.cooldownRemaining = profile.maintain + profile.cooldown - offlineTime;
 
 				if (profile.cooldownRemaining < 0)
 					profile.cooldownRemaining = 0;
@@ -302,8 +302,11 @@ public class MineShaft : MonoBehaviour
 			{
 				profile.maintainRemaining = profile.maintain - offlineTime;
 
-				if (profile.maintainRemaining < 0)
+				if (profile.maintainRemaining <= 0)
+				{
+					profile.cooldownRemaining = Math.Max(profile.cooldown + profile.maintainRemaining, 0);
 					profile.maintainRemaining = 0;
+				}
 			}
 		}
 
@@ -351,6 +354,7 @@ public class MineShaft : MonoBehaviour
 		if (profile.maintainRemaining > 0 && profile.cooldownRemaining == 0)
 		{
 			profile.cooldownRemaining = profile.cooldown;			
+			profile.maintainRemaining = 0;
 		}
 		
 		mineShaftBoost.Refresh();
