@@ -205,4 +205,15 @@ public class BoostTests : GameTest
         Assert.Equal("BOOST", Shown("Boost.boostRemaining"));
         Assert.Equal("x2", Shown("Boost.inventoryBoostEffective"));
     }
+
+    [Fact]
+    public void AnItemBoostEndingAsAnAdBoostStartsStopsMultiplyingOnceTheAdBoostEnds()
+    {
+        Find<Boost>().AddItemBoost(new ItemBoost { boostEffective = 2, boostMaintant = 2, boostRemaining = 2 });
+        Play("wait 1.5", "call Boost AddAdsBoost"); // in the item's last second
+        Assert.Equal(4, Boost.instance.BoostEffective);
+        Play("wait 62");
+        Assert.Equal(1, Boost.instance.BoostEffective);
+        Assert.Empty(Boost.instance.ItemBoosts);
+    }
 }

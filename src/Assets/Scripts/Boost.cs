@@ -328,7 +328,7 @@ public class Boost : MonoBehaviour { // class
 
             // if total boost remaining are set to 0 boosting, all we must be remove all item boost from list and refresh by call boostcalulate to refresh infomation.
             if (totalBoostRemaining == 0) {
-                itemBoost.RemoveAll(target => target.boostRemaining == 0); // remove all item with 0 remaining.
+                itemBoost.RemoveAll(target => target.boostRemaining <= 0); // remove all item with no time remaining.
                 BoostCalculate(); // refresh.
             }
         }
