@@ -58,9 +58,10 @@ public class ModelTests : GameTest
     [Theory]
     [InlineData(200)]
     [InlineData(250)]
-    public void PastTheLastBoostLevelThereIsNoNext(int level)
+    public void PastTheLastBoostLevelThereIsNoNextAndTheLastIsTheHighest(int level)
     {
         Assert.Equal(int.MaxValue, model.GetNextBoostAtLevel(level, Position.MineShaft));
+        Assert.Equal(200, model.GetLastBoostAtLevel(level, Position.MineShaft));
     }
 
     [Theory]

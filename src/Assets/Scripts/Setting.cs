@@ -68,6 +68,7 @@ public class Setting : ScriptableObject
 		public int		baseUpgradePrice;
 		public float	upgradePriceFactor;
 		public float	loadFactor;
+		public float	upgradeLoadBonusFactor;
 		public float	defaultLoadingTime;
 		public float	defaultWalkingSpeed;
 		public int		defaultTransporter;

@@ -266,6 +266,8 @@ public class Model : MonoBehaviour
 		if (level < nextBoostAtLevel[0].level)
 			return result;
 
+		result = nextBoostAtLevel[nextBoostAtLevel.Length - 1].level;
+
 		for (int i = 0; i < nextBoostAtLevel.Length; i++)
 		{
 			if (level < nextBoostAtLevel[i].level)
@@ -473,7 +475,7 @@ public class Model : MonoBehaviour
 		Warehouse.Properties property = new Warehouse.Properties();
 		int basePrice = setting.warehouse.baseUpgradePrice;
 		float r = (setting.warehouse.loadFactor + 100f) / 100f;
-		float loadBonus = (setting.elevator.upgradeLoadBonusFactor + 100f) / 100f;
+		float loadBonus = (setting.warehouse.upgradeLoadBonusFactor + 100f) / 100f;
 
 		// calculate how many transporter has unlocked
 		int transporter = 0;
