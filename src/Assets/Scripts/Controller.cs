@@ -433,7 +433,9 @@ public class Controller : MonoBehaviour
 		if (offlineTime == 0 || offlineTime < setting.configuration.minStorageTime)
 			return;
 
-		offlineCash = idleCash * offlineTime;
+		offlineCash = offlineCash * offlineCashFactor + idleCash * offlineTime;
+		offlineCashFactor = 1;
+		graphic.DoubleIdleCashRefreshDisplay();
 
 		if (offlineCash == 0)
 			return;
