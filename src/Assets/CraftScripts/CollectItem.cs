@@ -44,7 +44,8 @@ public class CollectItem : MonoBehaviour { // class
 	public void Collect(double cash) {
 
 		// calculate.
-		double cashPerItem = Math.Round(cash / itemCount);
+		double cashPerItem = Math.Floor(cash / itemCount);
+		Controller.instance.SetCash(cash - cashPerItem * itemCount); // what does not split evenly.
 
 		StartCoroutine(SpawnCash(cashPerItem));
 	}
