@@ -41,7 +41,7 @@ public class DailyGifts : MonoBehaviour
     }
 
     public void DailyGiftDisplay() {
-        bool collect = current.Day != lastGift.Day || current.Month != lastGift.Month;
+        bool collect = current.Day != lastGift.Day || current.Month != lastGift.Month || current.Year != lastGift.Year;
         if (dailyGift == 7) {
             dailyGift = 0;
         }
