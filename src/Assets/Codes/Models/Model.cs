@@ -91,7 +91,7 @@ public class Model : MonoBehaviour
 
 			for (int i = 0; i < setting.recruiment.experienceRate.Length; i++)
 			{
-				if (random <= setting.recruiment.experienceRate[i].rate)
+				if (random < setting.recruiment.experienceRate[i].rate)
 				{
 					cacheProfile.experience = setting.recruiment.experienceRate[i].experience;
 					break;
@@ -116,7 +116,7 @@ public class Model : MonoBehaviour
 
 				for (int i = 0; i < setting.recruiment.skillRate.Length; i++)
 				{
-					if (random <= setting.recruiment.skillRate[i].rate)
+					if (random < setting.recruiment.skillRate[i].rate)
 					{
 						cacheProfile.skill = setting.recruiment.skillRate[i].skill;
 						break;
