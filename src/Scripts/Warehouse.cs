@@ -129,11 +129,10 @@ public class Warehouse : MonoBehaviour
         skillSprite.sprite = Manager.instance.GetSkillSprite(profile.skill, true);
         if (profile.skillTime != string.Empty) {
             int offlineTime = Utilities.GetOfflineTime(profile.skillTime);
-            if (profile.cooldownRemaining > 0) {
+            if (profile.cooldownRemaining > 0 || profile.maintainRemaining > 0 && offlineTime >= profile.maintain) {
                 profile.cooldownRemaining = Mathf.Max(profile.maintain + profile.cooldown - offlineTime, 0);
             }
             if (profile.maintainRemaining > 0) {
-                profile.cooldownRemaining = offlineTime < profile.maintain ? 0 : Mathf.Max(profile.maintain + profile.cooldown - offlineTime, 0);
                 profile.maintainRemaining = Mathf.Max(profile.maintain - offlineTime, 0);
             }
         }
