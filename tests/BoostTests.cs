@@ -10,18 +10,24 @@ public class BoostTests : GameTest
 
     static string ShownParts() => Play("show").Split('\n')[2];
 
-    /// <summary>Quits (saving), moves the saved mine's offline time back by that much, and starts again.</summary>
-    static void ComeBackAfter(int seconds)
+    /// <summary>Quits (saving), changes the saved game, and starts again.</summary>
+    static void ComeBack(Action<Database.Data> change)
     {
         Play("quit");
         var data = JsonUtility.FromJson<Database.Data>(PlayerPrefs.GetString("IdleMinerData"));
-        var mine = data.mine[0];
-        mine.offline = DateTime.Now.AddSeconds(-seconds).ToString();
-        data.mine[0] = mine;
+        change(data);
         PlayerPrefs.SetString("IdleMinerData", JsonUtility.ToJson(data));
         Player.Boot();
         Play("wait 5");
     }
+
+    /// <summary>Quits (saving), moves the saved mine's offline time back by that much, and starts again.</summary>
+    static void ComeBackAfter(int seconds) => ComeBack(data =>
+    {
+        var mine = data.mine[0];
+        mine.offline = DateTime.Now.AddSeconds(-seconds).ToString();
+        data.mine[0] = mine;
+    });
 
     [Fact]
     public void ManagerSkillRunsItsDurationThenCoolsDownThenIsReadyAgain()
@@ -59,13 +65,9 @@ public class BoostTests : GameTest
     {
         Play("call Controller SetCash 1000", "click Controller.unlockButton");
         Hire(workplace, 7); // a junior or a senior: at most 20 s boost, 40 s cooldown
-        Play($"click {workplace}.boostButton", $"wait {played}", "quit");
-        var data = JsonUtility.FromJson<Database.Data>(PlayerPrefs.GetString("IdleMinerData"));
-        var profile = data.mine[0].profile[0];
-        profile.skillTime = DateTime.Now.AddSeconds(-away).ToString();
-        PlayerPrefs.SetString("IdleMinerData", JsonUtility.ToJson(data));
-        Player.Boot();
-        Play("wait 5");
+        Play($"click {workplace}.boostButton", $"wait {played}");
+        ComeBack(data => data.mine[0].profile[0].skillTime = DateTime.Now.AddSeconds(-away).ToString());
+        var profile = Manager.instance.Profiles[0];
         int left = profile.maintain + profile.cooldown - away;
         Assert.InRange(Manager.instance.Profiles[0].cooldownRemaining, left - 5, left);
         Assert.DoesNotContain("Manager.iconNotify", ShownParts());
