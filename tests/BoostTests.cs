@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static WorkTests;
 
-/// <summary>J9 manager skills, J10 idle and offline cash, J12 the income boost.</summary>
+/// <summary>Manager skills, idle and offline cash, the income boost.</summary>
 public class BoostTests : GameTest
 {
     static string Popups() => Play("show").Split('\n')[1];

@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J8: hiring, assigning, swapping and selling managers through the manager popup.</summary>
+/// <summary>Hiring, assigning, swapping and selling managers through the manager popup.</summary>
 public class ManagerTests : GameTest
 {
     const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J1 Splash, J19 input, J20 the mine's look, J21 JSON, J22 popups.
+// Splash, input, the mine's look, JSON, popups.
 public class SceneTests : GameTest
 {
     static float CameraY => Camera.main.transform.position.y;

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J13 daily gifts, J14 inventory, J16 settings, J17 rating, J18 notifications and the internet check.</summary>
+/// <summary>Daily gifts, inventory, settings, rating, notifications and the internet check.</summary>
 public class ServiceTests : GameTest
 {
     const string Key = "IdleMinerData";

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// J2 new game, save and restore; J3 opening shafts; J11 fences; J15 the world map.
+// New game, save and restore; opening shafts; fences; the world map.
 public class ShaftTests : GameTest
 {
     static T Get<T>(object o, string field)

@@ -2,7 +2,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J7: the level buttons' upgrade popups of a mine shaft, the elevator and the warehouse.</summary>
+/// <summary>The level buttons' upgrade popups of a mine shaft, the elevator and the warehouse.</summary>
 public class UpgradeTests : GameTest
 {
     /// <summary>The step (x1, x10, x50, max) under the popup's upgrade handle.</summary>

@@ -1,7 +1,7 @@
 using System.Reflection;
 using Xunit;
 
-/// <summary>J4 mining, J5 the elevator, J6 the warehouse: the cash's way from the shaft to the player.</summary>
+/// <summary>Mining, the elevator, the warehouse: the cash's way from the shaft to the player.</summary>
 public class WorkTests : GameTest
 {
     /// <summary>The player's cash (Controller keeps it private; labels round it).</summary>
