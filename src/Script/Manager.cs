@@ -461,34 +461,34 @@ public class Manager : MonoBehaviour
 
     public void OverviewDisplay()
     {
-        var result = 0;
-        var instance = (GameObject)null;
+        var readyManagers = 0;
+        GameObject item = null;
         var totalExtraction = 0D;
 
-        instance = Instantiate(overviewItem, overviewContent);
-        overviews.Add(instance.GetComponent<OverviewItem>());
+        item = Instantiate(overviewItem, overviewContent);
+        overviews.Add(item.GetComponent<OverviewItem>());
         overviews[overviews.Count - 1].Initialize(elevator.Profiles, Position.Elevator, elevator.Property.totalTransportation, elevator.Property.level);
-        if (elevator.Profiles != null && elevator.Profiles.cooldownRemaining == 0 && elevator.Profiles.maintainRemaining == 0) result++;
+        if (elevator.Profiles != null && elevator.Profiles.cooldownRemaining == 0 && elevator.Profiles.maintainRemaining == 0) readyManagers++;
 
-        instance = Instantiate(overviewItem, overviewContent);
-        overviews.Add(instance.GetComponent<OverviewItem>());
+        item = Instantiate(overviewItem, overviewContent);
+        overviews.Add(item.GetComponent<OverviewItem>());
         overviews[overviews.Count - 1].Initialize(warehouse.Profiles, Position.Warehouse, warehouse.Property.totalTransportation, warehouse.Property.level);
-        if (warehouse.Profiles != null && warehouse.Profiles.cooldownRemaining == 0 && warehouse.Profiles.maintainRemaining == 0) result++;
+        if (warehouse.Profiles != null && warehouse.Profiles.cooldownRemaining == 0 && warehouse.Profiles.maintainRemaining == 0) readyManagers++;
 
         mineShafts = Controller.instance.MineShafts;
 
         for (var i = 0; i < mineShafts.Count; i++)
         {
-            instance = Instantiate(overviewItem, overviewContent);
-            overviews.Add(instance.GetComponent<OverviewItem>());
+            item = Instantiate(overviewItem, overviewContent);
+            overviews.Add(item.GetComponent<OverviewItem>());
             overviews[overviews.Count - 1].Initialize(mineShafts[i].Profiles, Position.MineShaft, mineShafts[i].Property.totalExtraction, mineShafts[i].Property.level);
 
-            if (mineShafts[i].Profiles != null && mineShafts[i].Profiles.cooldownRemaining == 0 && mineShafts[i].Profiles.maintainRemaining == 0) result++;
+            if (mineShafts[i].Profiles != null && mineShafts[i].Profiles.cooldownRemaining == 0 && mineShafts[i].Profiles.maintainRemaining == 0) readyManagers++;
             totalExtraction += mineShafts[i].Property.totalExtraction;
         }
 
         totalExtractionLabel.text = Utilities.ConvertCash(totalExtraction) + "/s";
-        activeButton.interactable = result > 0;
+        activeButton.interactable = readyManagers > 0;
         graphic.ShowPopup(true, Graphic.Dialog.Overview);
     }
 
