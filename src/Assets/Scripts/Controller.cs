@@ -338,21 +338,15 @@ public class Controller : MonoBehaviour
 				miningSpeed += mineShafts[i].Property.totalExtraction;
 			}
 
-			double a;
-			double b;
-			double c = miningSpeed;
+			double slowestSpeed = miningSpeed;
 
-			a = elevator.Property.totalTransportation;
-			
-			if (c > a)
-				c = a;
+			if (slowestSpeed > elevator.Property.totalTransportation)
+				slowestSpeed = elevator.Property.totalTransportation;
 
-			b = warehouse.Property.totalTransportation;
-			
-			if (c > b)
-				c = b;
+			if (slowestSpeed > warehouse.Property.totalTransportation)
+				slowestSpeed = warehouse.Property.totalTransportation;
 
-			idleCash = Math.Round((c / 100) * setting.configuration.idleCashRate);
+			idleCash = Math.Round((slowestSpeed / 100) * setting.configuration.idleCashRate);
 		}
 		else
 			idleCash = 0;
@@ -538,7 +532,7 @@ public class Controller : MonoBehaviour
 		if (MyAdvertisement.instance.IsReady())
 			MyAdvertisement.instance.ShowReward(()=>
 			{
-				DoubeIdleCash();
+				DoubleIdleCash();
 				Tracking.instance.FB_CompleteAdvertisement("DoubleOfflineCash");
 			}, 
 			()=>
@@ -553,7 +547,7 @@ public class Controller : MonoBehaviour
 		}
     }
 
-    private void DoubeIdleCash()
+    private void DoubleIdleCash()
     {
 		offlineCashFactor		= 2;
 
