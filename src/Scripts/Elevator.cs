@@ -16,7 +16,7 @@ public class Elevator : MonoBehaviour
     WaitForSeconds waitForSeconds;
     int collect;
     bool transporting;
-    float movemenSpeed;
+    float movementSpeed;
     double transferDuration;
     double cashAfterTransfer;
     double cashBeforeTransfer;
@@ -259,11 +259,11 @@ public class Elevator : MonoBehaviour
     IEnumerator Transport() {
         cabinLabel.text = "0";
         totalCashTransport = 0.0;
-        movemenSpeed = properties.movementSpeed * elevatorBoost.movementSpeed;
+        movementSpeed = properties.movementSpeed * elevatorBoost.movementSpeed;
         for (int i = 0; i < mineShafts.Count; i++) {
             Vector3 target = new Vector3(targetCabin.position.x, mineShafts[i].transform.position.y, targetCabin.position.z);
             while (targetCabin.position != target) {
-                targetCabin.position = Vector3.MoveTowards(targetCabin.position, target, Time.deltaTime * movemenSpeed);
+                targetCabin.position = Vector3.MoveTowards(targetCabin.position, target, Time.deltaTime * movementSpeed);
                 yield return null;
             }
             cashBeforeTransfer = mineShafts[i].Property.cash;
@@ -292,9 +292,9 @@ public class Elevator : MonoBehaviour
                 break;
             }
         }
-        movemenSpeed = properties.movementSpeed * elevatorBoost.movementSpeed;
+        movementSpeed = properties.movementSpeed * elevatorBoost.movementSpeed;
         while (targetCabin.position != cabinPosition) {
-            targetCabin.position = Vector3.MoveTowards(targetCabin.position, cabinPosition, Time.deltaTime * movemenSpeed);
+            targetCabin.position = Vector3.MoveTowards(targetCabin.position, cabinPosition, Time.deltaTime * movementSpeed);
             yield return null;
         }
         if (totalCashTransport > 0.0) {

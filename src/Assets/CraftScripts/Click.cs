@@ -39,7 +39,7 @@ public class Click : MonoBehaviour { // class
 		position.z = 0;
 
 		// find unactive object.
-		GameObject target = pool.Find(target2=>!target2.activeInHierarchy);
+		GameObject target = pool.Find(pooled=>!pooled.activeInHierarchy);
 
 		// unactive object found (set active from pool instead instantiate).
 		if (target != null) {

@@ -135,10 +135,10 @@ public class Model : MonoBehaviour
 		}
 
 		// filter based on experience skill effective
-		Setting.SkillEffective domain = System.Array.Find(setting.recruiment.skillEffective, (target) => target.skill == cacheProfile.skill && target.experience == cacheProfile.experience);
-		cacheProfile.cooldown = domain.cooldown;
-		cacheProfile.maintain = domain.maintain;
-		cacheProfile.effective = domain.effective;
+		Setting.SkillEffective skillEffective = System.Array.Find(setting.recruiment.skillEffective, (target) => target.skill == cacheProfile.skill && target.experience == cacheProfile.experience);
+		cacheProfile.cooldown = skillEffective.cooldown;
+		cacheProfile.maintain = skillEffective.maintain;
+		cacheProfile.effective = skillEffective.effective;
 		return cacheProfile;
 	}
 
@@ -341,12 +341,9 @@ public class Model : MonoBehaviour
 	/// <returns>Returns the result of price with cash.</returns>
 	public double GetMineShaftPriceWithCash(int floor)
     {
-		// setup result
-		int reach = setting.mineShaft.barrierUnlockStep;
-		float barrier = setting.mineShaft.unlockBarrierFactor;
 		return System.Math.Round(setting.mineShaft.baseUnlockPrice *
 			System.Math.Pow(setting.mineShaft.unlockPriceFactor, floor) *
-			System.Math.Pow(barrier, floor / reach));
+			System.Math.Pow(setting.mineShaft.unlockBarrierFactor, floor / setting.mineShaft.barrierUnlockStep));
     }
 
 	/// <summary>
