@@ -199,8 +199,7 @@ public class Graphic : MonoBehaviour
 
     public void ShowPopup(bool value, Dialog dialog)
     {
-        if (value && !this.popup.overlay.activeInHierarchy && dialog != Dialog.Shop && dialog != Dialog.WorldMap || !value && this.popup.overlay.activeInHierarchy && dialog != Dialog.Shop && dialog != Dialog.WorldMap
-            || value && !this.popup.overlay.activeInHierarchy && dialog != Dialog.WorldMap && dialog != Dialog.Shop || !value && this.popup.overlay.activeInHierarchy && dialog != Dialog.WorldMap && dialog != Dialog.Shop)
+        if (value && !this.popup.overlay.activeInHierarchy && dialog != Dialog.Shop && dialog != Dialog.WorldMap || !value && this.popup.overlay.activeInHierarchy && dialog != Dialog.Shop && dialog != Dialog.WorldMap)
         {
             this.popup.overlay.SetActive(value);
         }
@@ -368,12 +367,12 @@ public class Graphic : MonoBehaviour
                 else
                 {
                     Vector2 size = this.elevatorPopup.levelSlideInner.sizeDelta;
-                    size.x = ((float)(current + step - last) / (float)(next - last)) * 300f;
+                    size.x = ((float)(current + step - last) / (next - last)) * 300f;
                     size.x = Mathf.Clamp(size.x, 36, 300);
                     this.elevatorPopup.levelSlideInner.sizeDelta = size;
 
                     Vector2 size2 = this.elevatorPopup.levelSlideOuter.sizeDelta;
-                    size2.x = ((float)(current - last) / (float)(next - last)) * 300f;
+                    size2.x = ((float)(current - last) / (next - last)) * 300f;
                     size2.x = Mathf.Clamp(size2.x, 36, 300);
                     this.elevatorPopup.levelSlideOuter.sizeDelta = size2;
                 }
@@ -387,12 +386,12 @@ public class Graphic : MonoBehaviour
                 else
                 {
                     Vector2 size = this.mineShaftPopup.levelSlideInner.sizeDelta;
-                    size.x = ((float)(current + step - last) / (float)(next - last)) * 300f;
+                    size.x = ((float)(current + step - last) / (next - last)) * 300f;
                     size.x = Mathf.Clamp(size.x, 36, 300);
                     this.mineShaftPopup.levelSlideInner.sizeDelta = size;
 
                     Vector2 size2 = this.mineShaftPopup.levelSlideOuter.sizeDelta;
-                    size2.x = ((float)(current - last) / (float)(next - last)) * 300f;
+                    size2.x = ((float)(current - last) / (next - last)) * 300f;
                     size2.x = Mathf.Clamp(size2.x, 36, 300);
                     this.mineShaftPopup.levelSlideOuter.sizeDelta = size2;
                 }
@@ -406,12 +405,12 @@ public class Graphic : MonoBehaviour
                 else
                 {
                     Vector2 size = this.warehousePopup.levelSlideInner.sizeDelta;
-                    size.x = ((float)(current + step - last) / (float)(next - last)) * 300f;
+                    size.x = ((float)(current + step - last) / (next - last)) * 300f;
                     size.x = Mathf.Clamp(size.x, 36, 300);
                     this.warehousePopup.levelSlideInner.sizeDelta = size;
 
                     Vector2 size2 = this.warehousePopup.levelSlideOuter.sizeDelta;
-                    size2.x = ((float)(current - last) / (float)(next - last)) * 300f;
+                    size2.x = ((float)(current - last) / (next - last)) * 300f;
                     size2.x = Mathf.Clamp(size2.x, 36, 300);
                     this.warehousePopup.levelSlideOuter.sizeDelta = size2;
                 }

@@ -114,24 +114,24 @@ public class Boost : MonoBehaviour { // class
     // Called when boost data are initialize or update, try to recalculate boost.
     void BoostCalculate() {
 
-        int itemEffetive = 0;
+        int itemEffective = 0;
 
         // repair boost don't last forever.
         // get item boost (item boosting).
         for (int i = 0; i < itemBoost.Count; i++) {
             if (itemBoost[i].boostMaintant > 0) {
-                itemEffetive += itemBoost[i].boostEffective;
+                itemEffective += itemBoost[i].boostEffective;
             }
         }
 
         // some time no item boost.
-        if (itemEffetive == 0) {
-            itemEffetive = 1;
+        if (itemEffective == 0) {
+            itemEffective = 1;
         }
 
         // ads boost multiplies item boost.
         if (adsBoostRemaining > 0) {
-            itemEffetive *= adsBoostEffective;
+            itemEffective *= adsBoostEffective;
         }
 
         // use forever boost instead (forever boost).
@@ -140,7 +140,7 @@ public class Boost : MonoBehaviour { // class
         }
 
         // set totalBoostEffective.
-        totalBoostEffective = itemEffetive * foreverBoost;
+        totalBoostEffective = itemEffective * foreverBoost;
         inventoryBoostEffective.text = Constant.x + totalBoostEffective; // text.
 
         // get total boost remaining use for be count down in boosting.
@@ -280,7 +280,7 @@ public class Boost : MonoBehaviour { // class
         fillBarInner.sizeDelta = scale; // 25 - 380 default.
 
         // current boost
-        float fill2 = (float)adsBoostRemaining / (float)adsBoostMaxDuration;
+        float fill2 = (float)adsBoostRemaining / adsBoostMaxDuration;
         Vector2 scale2 = fillBarOuter.sizeDelta;
         scale2.x = Mathf.Clamp(380 * fill2, 25, 380);
         fillBarOuter.sizeDelta = scale2;
